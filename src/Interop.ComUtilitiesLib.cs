@@ -35,6 +35,22 @@ namespace ComUtilitiesLib {
             Finalize();
             System.GC.SuppressFinalize(this);
         }
+
+        public void Finalize() {
+            System.Threading.Monitor.Enter(this);
+            try {
+                if (m_ConnectionPoint != null) {
+                    foreach (_ICustManageAppEvents_SinkHelper sinkHelper in m_aEventSinkHelpers) {
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            } finally {
+                System.Threading.Monitor.Exit(this);
+            }
+        }
     }
 
     [ClassInterface(ClassInterfaceType.None)]
@@ -69,6 +85,22 @@ namespace ComUtilitiesLib {
         public void Dispose() {
             Finalize();
             System.GC.SuppressFinalize(this);
+        }
+
+        public void Finalize() {
+            System.Threading.Monitor.Enter(this);
+            try {
+                if (m_ConnectionPoint != null) {
+                    foreach (_IManagedAppBridgeEvents_SinkHelper sinkHelper in m_aEventSinkHelpers) {
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            } finally {
+                System.Threading.Monitor.Exit(this);
+            }
         }
     }
 

@@ -14,7 +14,7 @@ namespace ComUtilitiesLib
         /// </summary>
         private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
         /// <summary>
-        /// One connection point is shared by all thirteen events. It is null until the first
+        /// One connection point is shared by all fifteen events. It is null until the first
         /// handler of any event is added, and null again after the last sink is removed. Add
         /// methods test it to decide whether Init must run.
         /// </summary>
@@ -1062,6 +1062,32 @@ namespace ComUtilitiesLib
         {
             Finalize();
             GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// Unadvises every sink still advised and releases the connection point, as the remove
+        /// methods do for one sink. With nothing subscribed, or a second time, it does nothing.
+        /// </summary>
+        public void Finalize()
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if (m_ConnectionPoint != null)
+                {
+                    foreach (_IUtilManEvents_SinkHelper sinkHelper in m_aEventSinkHelpers)
+                    {
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
         }
     }
 
