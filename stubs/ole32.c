@@ -52,10 +52,8 @@ const char *ole32_log(void)
 
 static const char *guid_text(const GUID *g)
 {
-    static char text[4][40];
-    static int next;
-    char *t = text[next++ % 4];
-    snprintf(t, 40, "{%08X-%04X-%04X-%02X%02X-%02X%02X%02X%02X%02X%02X}", g->d1, g->d2, g->d3,
+    static char t[40];
+    snprintf(t, sizeof t, "{%08X-%04X-%04X-%02X%02X-%02X%02X%02X%02X%02X%02X}", g->d1, g->d2, g->d3,
              g->d4[0], g->d4[1], g->d4[2], g->d4[3], g->d4[4], g->d4[5], g->d4[6], g->d4[7]);
     return t;
 }
