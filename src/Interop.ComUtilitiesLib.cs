@@ -18,12 +18,10 @@ namespace ComUtilitiesLib {
         private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
 
         private void Init() {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint tempConnectionPoint = null;
-            Guid iid_Renamed = new Guid(new byte[] { 
+            Guid iid = new Guid(new byte[] { 
                 0xfd, 0x55, 0xc3, 0xb6, 0x5e, 0x21, 0xa6, 0x40, 0x92, 0xc5, 
                 0x56, 0x46, 0x19, 0xb1, 0xfa, 0x86 });
-            m_ConnectionPointContainer.FindConnectionPoint(ref iid_Renamed, out tempConnectionPoint);
-            m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)tempConnectionPoint;
+            m_ConnectionPointContainer.FindConnectionPoint(ref iid, out m_ConnectionPoint);
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -69,12 +67,10 @@ namespace ComUtilitiesLib {
         private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
 
         private void Init() {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint tempConnectionPoint = null;
-            Guid iid_Renamed = new Guid(new byte[] { 
+            Guid iid = new Guid(new byte[] { 
                 0x95, 0xda, 0x39, 0x26, 0x5d, 0xe9, 0xb8, 0x48, 0xa3, 0x79, 
                 0x8, 0x3d, 0x2f, 0xa3, 0xe9, 0xbc });
-            m_ConnectionPointContainer.FindConnectionPoint(ref iid_Renamed, out tempConnectionPoint);
-            m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)tempConnectionPoint;
+            m_ConnectionPointContainer.FindConnectionPoint(ref iid, out m_ConnectionPoint);
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 

@@ -33,11 +33,9 @@ namespace ComUtilitiesLib
         /// </summary>
         void Init()
         {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint pCP = null;
-
             // IID of the outgoing event interface, kept as raw bytes. It must match what the
             // native object exposes, or FindConnectionPoint fails.
-            Guid CLSID_Event = new Guid(new byte[] {
+            Guid iid = new Guid(new byte[] {
                  0x79, 0x3A, 0xB4, 0xD6,
                  0xFC, 0xC0, 0x85, 0x4E,
                  0x8B, 0xB4, 0x62, 0x35,
@@ -45,9 +43,8 @@ namespace ComUtilitiesLib
              });
 
             // This ComTypes method has no PreserveSig, so a failing HRESULT comes back as an
-            // exception rather than a null pCP.
-            m_ConnectionPointContainer.FindConnectionPoint(ref CLSID_Event, out pCP);
-            m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)pCP;
+            // exception rather than a null connection point.
+            m_ConnectionPointContainer.FindConnectionPoint(ref iid, out m_ConnectionPoint);
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
