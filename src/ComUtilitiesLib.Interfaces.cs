@@ -64,7 +64,7 @@ namespace ComUtilitiesLib
     public interface _IUtilManEvents
     {
         [DispId(1)]
-        void FileDownloadEx(int FileDownloadID, string strServerAddress, string strServerFilePath, string strLocalDirPath, string strLocalFilename, string strUsername, string strPassword, ref bool bstrCancelTransaction, ref bool bstrCancelStandard, ref string bstrCompletionResult);
+        void FileDownloadEx(int FileDownloadID, string strServerAddress, string strServerFilePath, string strLocalDirPath, string strLocalFilename, string strUsername, string strPassword, ref bool bCancelTransaction, ref bool bCancelStandard, ref string bstrCompletionResult);
         [DispId(2)]
         void OnFileDLProgress(int FileDownloadID, string strCurrentState, int BytesDownloaded, int BytesTotal, ref bool Retry);
         [DispId(3)]
@@ -95,7 +95,7 @@ namespace ComUtilitiesLib
         void ManagedAppOperationFailed(string strCurrentState);
     }
 
-    public delegate void _IUtilManEvents_FileDownloadExEventHandler(int FileDownloadID, string strServerAddress, string strServerFilePath, string strLocalDirPath, string strLocalFilename, string strUsername, string strPassword, ref bool bstrCancelTransaction, ref bool bstrCancelStandard, ref string bstrCompletionResult);
+    public delegate void _IUtilManEvents_FileDownloadExEventHandler(int FileDownloadID, string strServerAddress, string strServerFilePath, string strLocalDirPath, string strLocalFilename, string strUsername, string strPassword, ref bool bCancelTransaction, ref bool bCancelStandard, ref string bstrCompletionResult);
     public delegate void _IUtilManEvents_OnFileDLProgressEventHandler(int FileDownloadID, string strCurrentState, int BytesDownloaded, int BytesTotal, ref bool Retry);
     public delegate void _IUtilManEvents_OnFileDLEndDownloadEventHandler(int FileDownloadID, string strResult, string strAdditionalDetails);
     public delegate void _IUtilManEvents_OnFileDLDownloadErrorEventHandler(int FileDownloadID, string strACTION, string strErrMsg);

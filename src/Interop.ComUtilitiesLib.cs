@@ -120,9 +120,9 @@ namespace ComUtilitiesLib {
         public _IUtilManEvents_ManagedAppOperationFailedEventHandler m_ManagedAppOperationFailedDelegate;
         public int m_dwCookie;
 
-        public void FileDownloadEx(int FileDownloadID, string strServerAddress, string strServerFilePath, string strLocalDirPath, string strLocalFilename, string strUsername, string strPassword, ref bool bstrCancelTransaction, ref bool bstrCancelStandard, ref string bstrCompletionResult) {
+        public void FileDownloadEx(int FileDownloadID, string strServerAddress, string strServerFilePath, string strLocalDirPath, string strLocalFilename, string strUsername, string strPassword, ref bool bCancelTransaction, ref bool bCancelStandard, ref string bstrCompletionResult) {
             if (m_FileDownloadExDelegate != null)
-                m_FileDownloadExDelegate(FileDownloadID, strServerAddress, strServerFilePath, strLocalDirPath, strLocalFilename, strUsername, strPassword, ref bstrCancelTransaction, ref bstrCancelStandard, ref bstrCompletionResult);
+                m_FileDownloadExDelegate(FileDownloadID, strServerAddress, strServerFilePath, strLocalDirPath, strLocalFilename, strUsername, strPassword, ref bCancelTransaction, ref bCancelStandard, ref bstrCompletionResult);
         }
 
         public void OnFileDLProgress(int FileDownloadID, string strCurrentState, int BytesDownloaded, int BytesTotal, ref bool Retry) {
